@@ -47,14 +47,19 @@ int GetClientRect(HWND window, RECT *rect)
 }
 
 /* X has no window styles: the style is kept in a property of the window */
+static Atom style_atom(void)
+{
+    return XInternAtom(display(), "USER32_STYLE", False);
+}
+
 int GetWindowLongW(HWND window, int index)
 {
     Atom type;
     int format, value = 0;
     unsigned long count, after;
     unsigned char *data = NULL;
-    if (XGetWindowProperty(display(), window, XInternAtom(display(), "USER32_STYLE", False), 0, 1, False,
-                           XA_CARDINAL, &type, &format, &count, &after, &data) == Success && count == 1)
+    if (XGetWindowProperty(display(), window, style_atom(), 0, 1, False, XA_CARDINAL,
+                           &type, &format, &count, &after, &data) == Success && count == 1)
         value = (int)*(long *)data;
     if (data)
         XFree(data);
@@ -65,8 +70,7 @@ int SetWindowLongW(HWND window, int index, int value)
 {
     int old = GetWindowLongW(window, index);
     long stored = value;
-    XChangeProperty(display(), window, XInternAtom(display(), "USER32_STYLE", False), XA_CARDINAL, 32,
-                    PropModeReplace, (unsigned char *)&stored, 1);
+    XChangeProperty(display(), window, style_atom(), XA_CARDINAL, 32, PropModeReplace, (unsigned char *)&stored, 1);
     XSync(display(), False);
     return old;
 }
