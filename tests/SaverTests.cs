@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using DraviLia;
-using Microsoft.Win32;
 using SpiroSaver;
 using Xunit;
 
