@@ -133,7 +133,7 @@ namespace SpiroSaver
                         break;
 
                     case DrawStates.FadeOutSpiros:
-                        TickFoundOutAll();
+                        TickFadeOutAll();
                         break;
                 }
             }
@@ -251,7 +251,7 @@ namespace SpiroSaver
             }
         }
 
-        void TickFoundOutAll()
+        void TickFadeOutAll()
         {
             bool alives = false;
 
