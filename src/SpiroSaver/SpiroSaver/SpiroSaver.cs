@@ -100,13 +100,13 @@ namespace SpiroSaver
                     g.DrawLines(fadingPen, render.Points);
             }
 
-            using (Pen pindlePen = new Pen(Color.FromArgb(alpha, 128, 128, 128), 2))
-            using (Brush pindleBrush = new SolidBrush(Color.FromArgb(alpha, 128, 128, 128)))
+            using (Pen gearPen = new Pen(Color.FromArgb(alpha, 128, 128, 128), 2))
+            using (Brush gearBrush = new SolidBrush(Color.FromArgb(alpha, 128, 128, 128)))
             {
                 for (Part cur = part; cur != null; cur = cur.Child)
-                    g.DrawEllipse(pindlePen, new RectangleF((PointF)(cur.Location - new Complex(cur.Radius, cur.Radius)), (SizeF)(new Complex(cur.Radius, cur.Radius) * 2)));
+                    g.DrawEllipse(gearPen, new RectangleF((PointF)(cur.Location - new Complex(cur.Radius, cur.Radius)), (SizeF)(new Complex(cur.Radius, cur.Radius) * 2)));
 
-                g.FillEllipse(pindleBrush, new RectangleF((PointF)(end - new Complex(4,4)), new SizeF(8, 8)));
+                g.FillEllipse(gearBrush, new RectangleF((PointF)(end - new Complex(4,4)), new SizeF(8, 8)));
             }
         }
 
