@@ -56,7 +56,7 @@ namespace SpiroSaver
             {
                 part.CreateSaved();
 
-                g.DrawImage((Image)part.Image, part.Offset);
+                g.DrawImage(part.Image, part.Offset);
             }
 
             foreach (Part part in m_parts)
