@@ -569,7 +569,7 @@ namespace DraviLia.Settings
                 //Go through the list
                 foreach (object o in m_settings)
                 {
-                    bool useMe = false;
+                    bool skip = false;
 
                     //Handle setting groups
                     if (o is SettingGroup)
@@ -588,12 +588,12 @@ namespace DraviLia.Settings
                             case SettingTypes.InternalText:
                             case SettingTypes.InternalInteger:
                             case SettingTypes.InternalBoolean:
-                                useMe = true;
+                                skip = true;
                                 break;
                         }
                     }
 
-                    if (!Hidden & !useMe)
+                    if (!Hidden & !skip)
                     {
                         output.Add(o);
                     }
