@@ -102,7 +102,7 @@ namespace DraviLia.Settings
 			if (match != null) {
 				for (Control ctrl = match; ctrl != null; ctrl = ctrl.Parent) {
 					if (ctrl is TabPage && ctrl.Parent is TabControl) {
-						((TabControl)((TabPage)ctrl).Parent).SelectedTab = (TabPage)ctrl;
+						((TabControl)ctrl.Parent).SelectedTab = (TabPage)ctrl;
 						break;
 					}
 				}
@@ -422,8 +422,8 @@ namespace DraviLia.Settings
 			Control ctrl;
 			if (cur.Type == SettingTypes.Integer && cur.MinMaxSet) {
 				NumericUpDown num = new NumericUpDown();
-				num.Minimum = (decimal)cur.MinValue;
-				num.Maximum = (decimal)cur.MaxValue;
+				num.Minimum = cur.MinValue;
+				num.Maximum = cur.MaxValue;
 				ctrl = num;
 			} else {
 				ctrl = new TextBox();
@@ -710,7 +710,7 @@ namespace DraviLia.Settings
 					Setting set = (Setting)item.Tag;
 					object value = null;
 					if (item is SettingControl) {
-						value = (object)((SettingControl)item).Serialize(set.Name);
+						value = ((SettingControl)item).Serialize(set.Name);
 					} else if (item is CheckBox) {
 						value = ((CheckBox)item).Checked;
 					} else if (item is RadioButton) {
@@ -763,7 +763,7 @@ namespace DraviLia.Settings
 				if (m_accels == null) {
 					m_accels = new Dictionary<char, bool>();
 					for (int i = 0; i < ('Z' - 'A') + 1; i++) {
-						m_accels.Add((char)(i + (int)'A'), false);
+						m_accels.Add((char)(i + 'A'), false);
 					}
 				}
 
